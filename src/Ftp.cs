@@ -53,6 +53,8 @@ public class ReplyEventArgs : EventArgs
     }
 }
 
+public delegate void ReplyEventHandler(object sender, ReplyEventArgs e);
+
 public class Ftp
 {
 
@@ -135,7 +137,7 @@ public class Ftp
     public void Connect()
     {
         //ﾎｽﾄ名またはﾕｰｻﾞ名,ﾊﾟｽﾜｰﾄﾞが指定されていなければ処理を抜ける
-        if (FtpServer.Length == 0 || UserID.Length == 0 || Password.Length == 0)
+        if (string.IsNullOrEmpty(FtpServer) || string.IsNullOrEmpty(UserID) || string.IsNullOrEmpty(Password))
         {
             return;
         }
@@ -312,7 +314,7 @@ public class Ftp
         fr.filename = splitBuf[8];
 
         //ﾌｧｲﾙのﾌﾙﾊﾟｽを作成
-        fr.fullpath = mCurrentDir + fr.filename;
+        fr.fullpath = (mCurrentDir ?? "").TrimEnd('/') + "/" + fr.filename;
 
         return fr;
 
@@ -571,9 +573,9 @@ public class Ftp
         retBuffer.Initialize();
         do
         {
-            retValue = mClientSocket.Receive(retBuffer);
+            retValue = mClientSocket.Receive(retBuffer, 1, 0);
             retMessage += Encoding.ASCII.GetString(retBuffer, 0, retValue);
-        } while (mClientSocket.Available != 0);
+        } while (retValue != 0 && !retMessage.EndsWith("\r\n"));
 
         cmd = cmd.Replace("\r", "");
         cmd = cmd.Replace("\n", "");
