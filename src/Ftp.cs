@@ -157,9 +157,14 @@ public class Ftp
             byte[] Buffer = new byte[256];
             Buffer.Initialize();
             //FTP接続に成功すると情報を受け取ることができる
-            mClientSocket.Receive(Buffer);
-
-            string retValue = System.Text.Encoding.ASCII.GetString(Buffer);
+            //複数行の応答は最終行まで受け取る
+            string retValue = string.Empty;
+            int received;
+            do
+            {
+                received = mClientSocket.Receive(Buffer, 1, 0);
+                retValue += System.Text.Encoding.ASCII.GetString(Buffer, 0, received);
+            } while (received != 0 && !IsReplyEnd(retValue));
             reply.cmd = "CONNECT";
             reply.code = retValue.Substring(0, 3);
             reply.msg = retValue.Substring(4, retValue.IndexOf("\r\n") - 4);
@@ -220,7 +225,7 @@ public class Ftp
         {
             //PWD ｶﾚﾝﾄﾃﾞｨﾚｸﾄﾘの取得
             string retCurDir = ExecCmd("PWD" + "\r\n").msg;
-            retCurDir = retCurDir.Substring(0, retCurDir.IndexOf(" "));
+            retCurDir = retCurDir.Substring(0, retCurDir.IndexOf(" ", retCurDir.IndexOf('"', 1) + 1));
             retCurDir = retCurDir.Replace('"', ' ');
             mCurrentDir = retCurDir.Trim();
             return retCurDir.Trim();
@@ -261,13 +266,14 @@ public class Ftp
         ExecDataCmd("LIST " + SafeArg(curDir) + "\r\n", ref allInfomation);
         allInfomation = allInfomation.Replace("\r\n", "\r");
 
-        splitBuf = allInfomation.Split("\r".ToCharArray());
-        files = new FtpServerFile[splitBuf.Length - 1];
+        //9項目に満たない行 (空行や "total" の集計行) は除く
+        splitBuf = Array.FindAll(allInfomation.Split("\r".ToCharArray()), s => s.Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Length >= 9);
+        files = new FtpServerFile[splitBuf.Length];
 
         //ﾌｧｲﾙ情報の取得
         for (int i = 0; i < files.Length; i++)
         {
-            files[i] = ParseList(splitBuf[i]);
+            files[i] = ParseList(splitBuf[i], curDir);
         }
 
         return files;
@@ -277,7 +283,8 @@ public class Ftp
     /// ﾌｧｲﾙ一覧の解析
     /// </summary>
     /// <param name="file">ﾌｧｲﾙ一覧の一行ごとの文字列</param>
-    private FtpServerFile ParseList(string file)
+    /// <param name="dir">一覧を取得したﾃﾞｨﾚｸﾄﾘ</param>
+    private FtpServerFile ParseList(string file, string dir)
     {
         //ﾌｧｲﾙ情報の作成
         FtpServerFile fr = new FtpServerFile();
@@ -311,10 +318,11 @@ public class Ftp
         fr.lastupdatedate = splitBuf[5];
         fr.lastupdatedate += " " + splitBuf[6];
         fr.lastupdatedate += " " + splitBuf[7];
-        fr.filename = splitBuf[8];
+        //ﾌｧｲﾙ名は9項目目から行末まで (ｽﾍﾟｰｽを含む名前もそのまま、ﾘﾝｸは " -> ﾘﾝｸ先" を除く)
+        fr.filename = System.Text.RegularExpressions.Regex.Replace(file, splitBuf[0][0] == 'l' ? @"^\s*(\S+\s+){8}| -> .*$" : @"^\s*(\S+\s+){8}", "");
 
         //ﾌｧｲﾙのﾌﾙﾊﾟｽを作成
-        fr.fullpath = (mCurrentDir ?? "").TrimEnd('/') + "/" + fr.filename;
+        fr.fullpath = (dir ?? "").TrimEnd('/') + "/" + fr.filename;
 
         return fr;
 
@@ -333,6 +341,7 @@ public class Ftp
         byte[] Buffer = new byte[5000];
 
         int ContentLength = 0;
+        cmdReply reply = null;
 
         try
         {
@@ -341,8 +350,12 @@ public class Ftp
             //ﾃﾞｰﾀ属性の変更 (ﾊﾞｲﾅﾘ-> (I)mage)
             ExecCmd("TYPE I" + "\r\n");
 
-            //RETRｺﾏﾝﾄﾞの実行
-            ExecCmd("RETR " + SafeArg(serverFile) + "\r\n");
+            //RETRｺﾏﾝﾄﾞの実行 (1xx 以外の応答はｴﾗｰ)
+            reply = ExecCmd("RETR " + SafeArg(serverFile) + "\r\n");
+            if (!reply.code.StartsWith("1"))
+            {
+                throw (new Exception("ﾌｧｲﾙをﾀﾞｳﾝﾛｰﾄﾞできません"));
+            }
             //書き出し用のﾌｧｲﾙｽﾄﾘｰﾑ
             outPutStream = new FileStream(clientFile, FileMode.Create);
 
@@ -370,7 +383,11 @@ public class Ftp
                 srvSocket.Close();
                 srvSocket = null;
             }
-            CommandReply();
+            //転送完了の応答は 1xx の応答の後にだけ届く
+            if (reply != null && reply.code.StartsWith("1"))
+            {
+                CommandReply();
+            }
         }
     }
     #endregion
@@ -389,6 +406,7 @@ public class Ftp
         byte[] Buffer = new byte[5000];
 
         int ContentLength = 0;
+        cmdReply reply = null;
 
         try
         {
@@ -396,10 +414,14 @@ public class Ftp
             srvSocket = getDataSocket();
             //ﾃﾞｰﾀﾀｲﾌﾟの変更 (ascii から (I)mage に上書き)
             ExecCmd("TYPE I" + "\r\n");
-            //STORｺﾏﾝﾄﾞの実行
-            ExecCmd("STOR " + SafeArg(serverFile) + "\r\n");
-            //読み出し用のﾌｧｲﾙｽﾄﾘｰﾑ
-            outPutStream = new FileStream(clientFile, FileMode.Open);
+            //読み出し用のﾌｧｲﾙｽﾄﾘｰﾑ (STOR の前に開き、開けなければｻｰﾊﾞのﾌｧｲﾙに触れない)
+            outPutStream = new FileStream(clientFile, FileMode.Open, FileAccess.Read);
+            //STORｺﾏﾝﾄﾞの実行 (1xx 以外の応答はｴﾗｰ)
+            reply = ExecCmd("STOR " + SafeArg(serverFile) + "\r\n");
+            if (!reply.code.StartsWith("1"))
+            {
+                throw (new Exception("ﾌｧｲﾙをｱｯﾌﾟﾛｰﾄﾞできません"));
+            }
             while (true)
             {
                 ContentLength = outPutStream.Read(Buffer, 0, 5000);
@@ -424,7 +446,11 @@ public class Ftp
                 srvSocket.Close();
                 srvSocket = null;
             }
-            CommandReply();
+            //転送完了の応答は 1xx の応答の後にだけ届く
+            if (reply != null && reply.code.StartsWith("1"))
+            {
+                CommandReply();
+            }
         }
     }
 
@@ -468,13 +494,18 @@ public class Ftp
     {
 
         Socket srvSocket = null;
+        cmdReply reply = null;
         try
         {
             //ﾃﾞｰﾀﾎﾟｰﾄに接続
             srvSocket = getDataSocket();
 
-            //ｺﾏﾝﾄﾞの実行
-            ExecCmd(cmd);
+            //ｺﾏﾝﾄﾞの実行 (1xx 以外の応答はｴﾗｰ)
+            reply = ExecCmd(cmd);
+            if (!reply.code.StartsWith("1"))
+            {
+                throw (new Exception("ﾃﾞｰﾀを取得できません"));
+            }
 
             byte[] Buffer = new byte[1024];
 
@@ -501,7 +532,11 @@ public class Ftp
                 srvSocket.Close();
                 srvSocket = null;
             }
-            CommandReply();
+            //転送完了の応答は 1xx の応答の後にだけ届く
+            if (reply != null && reply.code.StartsWith("1"))
+            {
+                CommandReply();
+            }
         }
 
         return 1;
@@ -523,9 +558,9 @@ public class Ftp
         do
         {
             Buffer.Initialize();
-            retValue = mClientSocket.Receive(Buffer);
-            strRetPassive = Encoding.ASCII.GetString(Buffer, 0, retValue);
-        } while (mClientSocket.Available != 0);
+            retValue = mClientSocket.Receive(Buffer, 1, 0);
+            strRetPassive += Encoding.ASCII.GetString(Buffer, 0, retValue);
+        } while (retValue != 0 && !IsReplyEnd(strRetPassive));
 
         //応答が無い場合は処理抜け
         if (strRetPassive.Length == 0)
@@ -537,6 +572,14 @@ public class Ftp
         replyResult.msg = strRetPassive.Substring(4).Trim();
         OnReply(new ReplyEventArgs(replyResult));
 
+    }
+
+    /// <summary>
+    /// 応答を最終行まで受け取ったか (複数行の応答 "xyz-" は "xyz " で始まる行で終わる)
+    /// </summary>
+    private static bool IsReplyEnd(string reply)
+    {
+        return reply.EndsWith("\r\n") && (reply.Length < 4 || reply[3] != '-' || reply.Contains("\r\n" + reply.Substring(0, 3) + " "));
     }
 
     /// <summary>
@@ -575,7 +618,7 @@ public class Ftp
         {
             retValue = mClientSocket.Receive(retBuffer, 1, 0);
             retMessage += Encoding.ASCII.GetString(retBuffer, 0, retValue);
-        } while (retValue != 0 && !retMessage.EndsWith("\r\n"));
+        } while (retValue != 0 && !IsReplyEnd(retMessage));
 
         cmd = cmd.Replace("\r", "");
         cmd = cmd.Replace("\n", "");

@@ -26,6 +26,7 @@ public class CommandTests
         Assert.StartsWith("USER " + FtpServerFixture.User + " [331]", mReplies[1]);
         Assert.StartsWith("PASS " + FtpServerFixture.Pass + " [230]", mReplies[2]);
         ftp.Disconnect();
+        Assert.StartsWith("QUIT [221]", mReplies[3]);
     }
 
     [Fact]
@@ -64,7 +65,8 @@ public class CommandTests
     [Fact]
     public void CurrentDir_ReadsAndChangesRemoteDirectory()
     {
-        string dir = mServer.NewDir();
+        string dir = mServer.NewDir() + "/my dir";
+        Directory.CreateDirectory(Path.Combine(mServer.Root, dir));
         Ftp ftp = mServer.Connect(mReplies);
 
         Assert.Equal("/", ftp.CurrentDir);

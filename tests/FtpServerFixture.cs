@@ -20,8 +20,11 @@ public class FtpServerFixture : IDisposable
     {
         Root = Path.Combine(Path.GetTempPath(), "ftptest-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Root);
-        ProcessStartInfo info = new ProcessStartInfo("/usr/bin/python3",
-            "-m pyftpdlib -i 127.0.0.1 -p 21 -u " + User + " -P " + Pass + " -d " + Root + " -w");
+        //ﾊﾞﾅｰとﾛｸﾞｲﾝの応答は長く、複数行 ("220-", "230-") で届く
+        ProcessStartInfo info = new ProcessStartInfo("/usr/bin/python3", "-c \"import sys; from pyftpdlib import authorizers, handlers, servers; " +
+            "a = authorizers.DummyAuthorizer(); a.add_user(sys.argv[1], sys.argv[2], sys.argv[3], perm='elradfmwMT', msg_login='Welcome ' * 20); " +
+            "handlers.FTPHandler.authorizer = a; handlers.FTPHandler.banner = 'Banner ' * 50; " +
+            "servers.FTPServer(('127.0.0.1', 21), handlers.FTPHandler).serve_forever()\" " + User + " " + Pass + " " + Root);
         info.UseShellExecute = false;
         info.RedirectStandardOutput = true;
         info.RedirectStandardError = true;

@@ -36,19 +36,21 @@ public class TransferTests : IDisposable
     public void GetList_ParsesEachEntry()
     {
         string dir = mServer.NewDir();
-        File.WriteAllBytes(Path.Combine(mServer.Root, dir, "a.txt"), new byte[1234]);
-        Directory.CreateDirectory(Path.Combine(mServer.Root, dir, "sub"));
+        File.WriteAllBytes(Path.Combine(mServer.Root, dir, "a  b.txt"), new byte[1234]);
+        Directory.CreateDirectory(Path.Combine(mServer.Root, dir, "sub dir"));
         Ftp ftp = mServer.Connect(mReplies);
 
-        ftp.CurrentDir = dir;
-        FtpServerFile[] files = ftp.GetList().OrderBy(f => f.filename).ToArray();
-        Assert.Equal(new[] { "a.txt", "sub" }, files.Select(f => f.filename));
+        //ｶﾚﾝﾄ ("/") 以外のﾃﾞｨﾚｸﾄﾘの一覧
+        FtpServerFile[] files = ftp.GetList("/" + dir).OrderBy(f => f.filename).ToArray();
+        Assert.Equal(new[] { "a  b.txt", "sub dir" }, files.Select(f => f.filename));
         Assert.Equal("1234", files[0].filesize);
         Assert.Equal(new[] { false, true }, files.Select(f => f.isdirectory));
         Assert.All(files, f => Assert.NotEmpty(f.lastupdatedate));
-        Assert.Equal(new[] { "/" + dir + "/a.txt", "/" + dir + "/sub" }, files.Select(f => f.fullpath));
+        Assert.Equal(new[] { "/" + dir + "/a  b.txt", "/" + dir + "/sub dir" }, files.Select(f => f.fullpath));
 
-        ftp.CurrentDir = "sub";
+        Exception ex = Assert.Throws<Exception>(() => ftp.GetList("missing"));
+        Assert.Equal("ﾃﾞｰﾀを取得できません", ex.Message);
+        ftp.CurrentDir = dir + "/sub dir";
         Assert.Empty(ftp.GetList());
 
         ftp.CurrentDir = "/";
@@ -64,6 +66,9 @@ public class TransferTests : IDisposable
         File.WriteAllBytes(Path.Combine(mServer.Root, dir, "down.bin"), data);
         Ftp ftp = mServer.Connect(mReplies);
 
+        Exception ex = Assert.Throws<Exception>(() => ftp.Download("/" + dir + "/missing.bin", mLocal + ".missing"));
+        Assert.Equal("ﾌｧｲﾙをﾀﾞｳﾝﾛｰﾄﾞできません", ex.Message);
+        Assert.False(File.Exists(mLocal + ".missing"));
         ftp.Download("/" + dir + "/down.bin", mLocal);
 
         Assert.Equal(data, File.ReadAllBytes(mLocal));
@@ -79,6 +84,11 @@ public class TransferTests : IDisposable
         File.WriteAllBytes(mLocal, data);
         Ftp ftp = mServer.Connect(mReplies);
 
+        Exception ex = Assert.Throws<Exception>(() => ftp.Upload("/missing/up.bin", mLocal));
+        Assert.Equal("ﾌｧｲﾙをｱｯﾌﾟﾛｰﾄﾞできません", ex.Message);
+        File.WriteAllText(Path.Combine(mServer.Root, dir, "up.bin"), "kept");
+        Assert.Throws<FileNotFoundException>(() => ftp.Upload("/" + dir + "/up.bin", mLocal + ".missing"));
+        Assert.Equal("kept", File.ReadAllText(Path.Combine(mServer.Root, dir, "up.bin")));
         ftp.Upload("/" + dir + "/up.bin", mLocal);
 
         Assert.Equal(data, File.ReadAllBytes(Path.Combine(mServer.Root, dir, "up.bin")));
