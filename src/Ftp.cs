@@ -87,7 +87,7 @@ public class Ftp
     //ﾕｰｻﾞ名
     private string mUserID;
     //ﾊﾟｽﾜｰﾄﾞ
-    private string mUserPsswd;
+    private string mUserPassword;
     //ｶﾚﾝﾄﾃﾞｨﾚｸﾄﾘ
     private string mCurrentDir;
     //Socket
@@ -109,7 +109,7 @@ public class Ftp
     {
         mFtpServer = server;
         mUserID = user;
-        mUserPsswd = pass;
+        mUserPassword = pass;
         mPort = 21; //規定値はFTPﾎﾟｰﾄの21
 
     }
@@ -142,8 +142,8 @@ public class Ftp
             return;
         }
 
-        IPHostEntry HosyEntry = Dns.Resolve(FtpServer);
-        IPAddress IPadr = HosyEntry.AddressList[0];
+        IPHostEntry HostEntry = Dns.Resolve(FtpServer);
+        IPAddress IPadr = HostEntry.AddressList[0];
 
         IPEndPoint EPhost = new IPEndPoint(IPadr, mPort); //ｴﾝﾄﾞﾎﾟｲﾝﾄを作成する
 
@@ -259,15 +259,15 @@ public class Ftp
     {
         FtpServerFile[] files = null; //ﾌｧｲﾙ一覧の配列
         string[] splitBuf = null;
-        string allInfomation = null;
+        string allInformation = null;
         FtpServerFile file = new FtpServerFile();
 
         //LISTｺﾏﾝﾄﾞの実行
-        ExecDataCmd("LIST " + SafeArg(curDir) + "\r\n", ref allInfomation);
-        allInfomation = allInfomation.Replace("\r\n", "\r");
+        ExecDataCmd("LIST " + SafeArg(curDir) + "\r\n", ref allInformation);
+        allInformation = allInformation.Replace("\r\n", "\r");
 
         //9項目に満たない行 (空行や "total" の集計行) は除く
-        splitBuf = Array.FindAll(allInfomation.Split("\r".ToCharArray()), s => s.Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Length >= 9);
+        splitBuf = Array.FindAll(allInformation.Split("\r".ToCharArray()), s => s.Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Length >= 9);
         files = new FtpServerFile[splitBuf.Length];
 
         //ﾌｧｲﾙ情報の取得
@@ -402,7 +402,7 @@ public class Ftp
     {
 
         Socket srvSocket = null;
-        FileStream outPutStream = null;
+        FileStream inputStream = null;
         byte[] Buffer = new byte[5000];
 
         int ContentLength = 0;
@@ -415,7 +415,7 @@ public class Ftp
             //ﾃﾞｰﾀﾀｲﾌﾟの変更 (ascii から (I)mage に上書き)
             ExecCmd("TYPE I" + "\r\n");
             //読み出し用のﾌｧｲﾙｽﾄﾘｰﾑ (STOR の前に開き、開けなければｻｰﾊﾞのﾌｧｲﾙに触れない)
-            outPutStream = new FileStream(clientFile, FileMode.Open, FileAccess.Read);
+            inputStream = new FileStream(clientFile, FileMode.Open, FileAccess.Read);
             //STORｺﾏﾝﾄﾞの実行 (1xx 以外の応答はｴﾗｰ)
             reply = ExecCmd("STOR " + SafeArg(serverFile) + "\r\n");
             if (!reply.code.StartsWith("1"))
@@ -424,7 +424,7 @@ public class Ftp
             }
             while (true)
             {
-                ContentLength = outPutStream.Read(Buffer, 0, 5000);
+                ContentLength = inputStream.Read(Buffer, 0, 5000);
                 if (ContentLength == 0)
                 {
                     break;
@@ -436,9 +436,9 @@ public class Ftp
         }
         finally
         {
-            if (outPutStream != null)
+            if (inputStream != null)
             {
-                outPutStream.Close();
+                inputStream.Close();
             }
             if (srvSocket != null)
             {
@@ -655,8 +655,8 @@ public class Ftp
     /// </summary>
     public string Password
     {
-        get { return mUserPsswd; }
-        set { mUserPsswd = value; }
+        get { return mUserPassword; }
+        set { mUserPassword = value; }
     }
     #endregion
 
