@@ -162,7 +162,7 @@ public class Ftp
             int received;
             do
             {
-                received = mClientSocket.Receive(Buffer, 1, 0);
+                received = mClientSocket.Receive(Buffer, 1, SocketFlags.None);
                 retValue += System.Text.Encoding.ASCII.GetString(Buffer, 0, received);
             } while (received != 0 && !IsReplyEnd(retValue));
             reply.cmd = "CONNECT";
@@ -362,7 +362,7 @@ public class Ftp
             while (true)
             {
                 Buffer.Initialize();
-                ContentLength = srvSocket.Receive(Buffer, Buffer.Length, 0);
+                ContentLength = srvSocket.Receive(Buffer, Buffer.Length, SocketFlags.None);
 
                 if (ContentLength == 0)
                 {
@@ -424,12 +424,12 @@ public class Ftp
             }
             while (true)
             {
-                ContentLength = inputStream.Read(Buffer, 0, 5000);
+                ContentLength = inputStream.Read(Buffer, 0, Buffer.Length);
                 if (ContentLength == 0)
                 {
                     break;
                 }
-                srvSocket.Send(Buffer, ContentLength, 0);
+                srvSocket.Send(Buffer, ContentLength, SocketFlags.None);
 
             }
 
@@ -515,7 +515,7 @@ public class Ftp
             do
             {
                 Buffer.Initialize();
-                ContentLength = srvSocket.Receive(Buffer, 1024, 0);
+                ContentLength = srvSocket.Receive(Buffer, Buffer.Length, SocketFlags.None);
                 stringBuf.Append(Encoding.ASCII.GetString(Buffer, 0, ContentLength));
 
             } while (ContentLength != 0);
@@ -558,7 +558,7 @@ public class Ftp
         do
         {
             Buffer.Initialize();
-            retValue = mClientSocket.Receive(Buffer, 1, 0);
+            retValue = mClientSocket.Receive(Buffer, 1, SocketFlags.None);
             strRetPassive += Encoding.ASCII.GetString(Buffer, 0, retValue);
         } while (retValue != 0 && !IsReplyEnd(strRetPassive));
 
@@ -616,7 +616,7 @@ public class Ftp
         retBuffer.Initialize();
         do
         {
-            retValue = mClientSocket.Receive(retBuffer, 1, 0);
+            retValue = mClientSocket.Receive(retBuffer, 1, SocketFlags.None);
             retMessage += Encoding.ASCII.GetString(retBuffer, 0, retValue);
         } while (retValue != 0 && !IsReplyEnd(retMessage));
 
