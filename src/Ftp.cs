@@ -260,7 +260,6 @@ public class Ftp
         FtpServerFile[] files = null; //ﾌｧｲﾙ一覧の配列
         string[] splitBuf = null;
         string allInformation = null;
-        FtpServerFile file = new FtpServerFile();
 
         //LISTｺﾏﾝﾄﾞの実行
         ExecDataCmd("LIST " + SafeArg(curDir) + "\r\n", ref allInformation);
@@ -312,7 +311,7 @@ public class Ftp
         //Trimで余計な空白を削除し、ｽﾍﾟｰｽごとにﾌｧｲﾙ情報を分割
         splitBuf = workString.ToString().Trim().Split(" ".ToCharArray());
 
-        //角情報の取得
+        //各情報の取得
         fr.isdirectory = (splitBuf[0][0] == 'd');
         fr.filesize = splitBuf[4];
         fr.lastupdatedate = splitBuf[5];
