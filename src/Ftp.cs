@@ -88,8 +88,6 @@ public class Ftp
     private string mUserID;
     //ﾊﾟｽﾜｰﾄﾞ
     private string mUserPassword;
-    //ｶﾚﾝﾄﾃﾞｨﾚｸﾄﾘ
-    private string mCurrentDir;
     //Socket
     private Socket mClientSocket;
     #endregion
@@ -227,7 +225,6 @@ public class Ftp
             string retCurDir = ExecCmd("PWD" + "\r\n").msg;
             retCurDir = retCurDir.Substring(0, retCurDir.IndexOf(" ", retCurDir.IndexOf('"', 1) + 1));
             retCurDir = retCurDir.Replace('"', ' ');
-            mCurrentDir = retCurDir.Trim();
             return retCurDir.Trim();
 
         }
